@@ -157,10 +157,10 @@ namespace MSNCatgTool
         /// </summary>
         private bool skypeReady()
         {
-            Type type = Type.GetTypeFromProgID("Skype4COM.Skype", true);
             object skype4com = null;
             try
             {
+                Type type = Type.GetTypeFromProgID("Skype4COM.Skype", true);
                 skype4com = Activator.CreateInstance(type);
             }
             catch (Exception)
