@@ -209,11 +209,12 @@ namespace MSNCatgTool
             if (e.Uri.ToString().Contains("contacts"))
             {
                 StatusInfo.Add(this.Resources["WaitRead"].ToString());
-                // Each reply line becomes a user; lines without the "1:" handle prefix are
-                // dropped, and every category gets "MSN-" so the import can later recognise its
-                // own groups.
+                // Each reply replaces the list and each of its lines becomes a user; lines without
+                // the "1:" handle prefix are dropped, and every category gets "MSN-" so the import
+                // can later recognise its own groups.
                 sh.ProcMessage = s =>
                 {
+                    MsnUser.Users = new List<MsnUser>();
                     string[] lines = s.Split('\n');
                     foreach (string line in lines)
                     {
@@ -371,7 +372,14 @@ window.external.SendMessage(result.join('\n'));
             sfd.Filter = "CSV|*.csv";
             if (sfd.ShowDialog()==true)
             {
-                File.WriteAllText(sfd.FileName, MsnUser.Export());
+                try
+                {
+                    File.WriteAllText(sfd.FileName, MsnUser.Export());
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show("Error: " + ex.Message);
+                }
             }
         }
 
@@ -381,7 +389,14 @@ window.external.SendMessage(result.join('\n'));
             ofd.Filter = "CSV|*.csv";
             if (ofd.ShowDialog() == true)
             {
-                MsnUser.Parse(File.ReadAllText(ofd.FileName));
+                try
+                {
+                    MsnUser.Parse(File.ReadAllText(ofd.FileName));
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show("Error: " + ex.Message);
+                }
                 contList.ItemsSource = MsnUser.Users;
             }
         }
