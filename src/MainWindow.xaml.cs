@@ -311,8 +311,7 @@ window.external.SendMessage(result.join('\n'));
                     {
                         foreach (var o in objGrpToDel)
                         {
-                            SKYPE4COMLib.Group grp = (SKYPE4COMLib.Group)o;
-                            skype.DeleteGroup(grp.Id);
+                            skype.DeleteGroup(o.Id);
                         }
                     }
                 }
